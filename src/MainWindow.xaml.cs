@@ -521,7 +521,7 @@ namespace Clear_TC_Data
 
                     foreach (var item in listLogFiles)
                     {
-                        File.Move(item, strBaseTarget + "\\" + Path.GetFileName(item));
+                        File.Move(item, strGroupTarget + "\\" + Path.GetFileName(item));
                     }
                     System.Windows.MessageBox.Show("All TC data moved to directory: " + strGroupTarget, "Data moved successfully", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
