@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
+using FileSystem = Microsoft.VisualBasic.FileIO.FileSystem;
 
 namespace Clear_TC_Data
 {
@@ -393,7 +394,9 @@ namespace Clear_TC_Data
                 {
                     KillProcessAndChildrens(Convert.ToInt32(mo["ProcessID"]));
                 }
+                processCollection.Dispose();
             }
+            processSearcher.Dispose();
 
             try
             {
@@ -423,27 +426,48 @@ namespace Clear_TC_Data
                 }
 
 
+                // A cancelled dialog leaves SelectedPath unchanged from the previous selection, so
+                // only an OK ends the java processes and moves the data.
+                if (openFileDialog1.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return;
+                }
+                // A process that cannot be killed, or has already exited, is skipped.
                 foreach (var process in Process.GetProcessesByName("java"))
                 {
-                    process.Kill();
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception)
+                    {
+
+                    }
                 }
                 foreach (var process in Process.GetProcessesByName("javaw"))
                 {
-                    process.Kill();
+                    try
+                    {
+                        process.Kill();
+                    }
+                    catch (Exception)
+                    {
+
+                    }
                 }
-                // A cancelled dialog leaves SelectedPath empty or unchanged from the previous
-                // selection. Only an empty or whitespace value skips the move.
-                openFileDialog1.ShowDialog();
                 if (!string.IsNullOrWhiteSpace(openFileDialog1.SelectedPath))
                 {
                     string strBaseTarget = openFileDialog1.SelectedPath;
 
                     // The folder name comes from the culture-dependent short date, with '/'
-                    // replaced because it is not valid in a file name. Runs on the same day
-                    // therefore target the same folder, and a folder moved into it would collide
-                    // with one already there.
+                    // replaced because it is not valid in a file name. A later run on the same day
+                    // gets the time added, so nothing it moves collides with an earlier run's data.
                     strBaseTarget = strBaseTarget + "\\TCData_" +
                         @DateTime.Now.ToShortDateString().Replace('/', '_');
+                    if (Directory.Exists(strBaseTarget))
+                    {
+                        strBaseTarget = strBaseTarget + DateTime.Now.ToString("_HHmmss");
+                    }
                     // strGroupTarget keeps the dated folder, while strBaseTarget is reassigned to
                     // each moved item's destination.
                     string strGroupTarget = strBaseTarget;
@@ -483,19 +507,19 @@ namespace Clear_TC_Data
 
                         }
                         strBaseTarget = strBaseTarget + "\\" + Path.GetFileName(strFCCPath);
-                        Directory.Move(strFCCPath, strBaseTarget);
+                        FileSystem.MoveDirectory(strFCCPath, strBaseTarget);
                     }
 
                     if (chkSiemens.IsChecked.Value && Directory.Exists(strSiemensPath))
                     {
                         strBaseTarget = strGroupTarget + "\\" + Path.GetFileName(strSiemensPath);
-                        Directory.Move(strSiemensPath, strBaseTarget);
+                        FileSystem.MoveDirectory(strSiemensPath, strBaseTarget);
                     }
 
                     if (chkTC.IsChecked.Value && Directory.Exists(strTCPath))
                     {
                         strBaseTarget = strGroupTarget + "\\" + Path.GetFileName(strTCPath);
-                        Directory.Move(strTCPath, strBaseTarget);
+                        FileSystem.MoveDirectory(strTCPath, strBaseTarget);
                     }
 
                     if (chkAppDataSiemens.IsChecked.Value && Directory.Exists(strAppDataSiemensPath))
@@ -504,22 +528,23 @@ namespace Clear_TC_Data
                         // from clashing with the profile-level Siemens and Teamcenter folders in
                         // the same dated folder.
                         strBaseTarget = strGroupTarget + "\\AppData_" + Path.GetFileName(strAppDataSiemensPath);
-                        Directory.Move(strAppDataSiemensPath, strBaseTarget);
+                        FileSystem.MoveDirectory(strAppDataSiemensPath, strBaseTarget);
                     }
 
                     if (chkAppDataTc.IsChecked.Value && Directory.Exists(strAppDataTCPath))
                     {
                         strBaseTarget = strGroupTarget + "\\AppData_" + Path.GetFileName(strAppDataTCPath);
-                        Directory.Move(strAppDataTCPath, strBaseTarget);
+                        FileSystem.MoveDirectory(strAppDataTCPath, strBaseTarget);
                     }
 
                     if (chkTCLock.IsChecked.Value && Directory.Exists(strTCLockPath))
                     {
                         strBaseTarget = strGroupTarget + "\\" + Path.GetFileName(strTCLockPath);
-                        Directory.Move(strTCLockPath, strBaseTarget);
+                        FileSystem.MoveDirectory(strTCLockPath, strBaseTarget);
                     }
 
-                    foreach (var item in listLogFiles)
+                    // The list can still hold log files that a Clear or an earlier Move removed.
+                    foreach (var item in listLogFiles.Where(File.Exists))
                     {
                         File.Move(item, strGroupTarget + "\\" + Path.GetFileName(item));
                     }
