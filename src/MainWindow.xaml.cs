@@ -28,7 +28,7 @@ namespace Clear_TC_Data
 
 
         List<string> listLogFiles = new List<string>();
-        System.Windows.Forms.FolderBrowserDialog openFileDialog1 = new System.Windows.Forms.FolderBrowserDialog();
+        System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
         public MainWindow()
         {
             InitializeComponent();
@@ -428,7 +428,7 @@ namespace Clear_TC_Data
 
                 // A cancelled dialog leaves SelectedPath unchanged from the previous selection, so
                 // only an OK ends the java processes and moves the data.
-                if (openFileDialog1.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                if (folderBrowserDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
                     return;
                 }
@@ -455,9 +455,9 @@ namespace Clear_TC_Data
 
                     }
                 }
-                if (!string.IsNullOrWhiteSpace(openFileDialog1.SelectedPath))
+                if (!string.IsNullOrWhiteSpace(folderBrowserDialog.SelectedPath))
                 {
-                    string strBaseTarget = openFileDialog1.SelectedPath;
+                    string strBaseTarget = folderBrowserDialog.SelectedPath;
 
                     // The folder name comes from the culture-dependent short date, with '/'
                     // replaced because it is not valid in a file name. A later run on the same day
