@@ -285,9 +285,9 @@ namespace Clear_TC_Data
                             }
                             Directory.Delete(item, true);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            string strMsg = ex.Message;
+
                         }
 
                     }
@@ -500,9 +500,9 @@ namespace Clear_TC_Data
                                 }
 
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
-                                string strMsg = ex.Message;
+
                             }
 
                         }
