@@ -463,7 +463,7 @@ namespace Clear_TC_Data
                     // replaced because it is not valid in a file name. A later run on the same day
                     // gets the time added, so nothing it moves collides with an earlier run's data.
                     strBaseTarget = strBaseTarget + "\\TCData_" +
-                        @DateTime.Now.ToShortDateString().Replace('/', '_');
+                        DateTime.Now.ToShortDateString().Replace('/', '_');
                     if (Directory.Exists(strBaseTarget))
                     {
                         strBaseTarget = strBaseTarget + DateTime.Now.ToString("_HHmmss");
